@@ -135,6 +135,12 @@ namespace Petabridge.Cmd.Remote.Tests
 
             var onlyB = Run(router, "history", ("time", "30m"), ("host", "host-b"));
             Assert.EndsWith(quarantinedB, Assert.Single(onlyB));
+
+            // A time too long to read is reported as an error, and the history stays.
+            var session = CreateTestProbe();
+            router.Tell(new Command("history", ("time", "999999999h"), ("host", "host-b")), session);
+            session.ExpectMsg<ErroredCommandResponse>();
+            Assert.Equal(2, Run(router, "history").Count);
         }
     }
 

@@ -15,7 +15,7 @@ namespace Petabridge.Cmd.Remote.Tests
     public class RulesTests : TestKit
     {
         /// <summary>
-        /// Gives the recorded timestamps in the order they are asked for.
+        /// Gives the recorded timestamps in the order they are asked for; the last one stays as now.
         /// </summary>
         private sealed class ScriptedTimeProvider : ITimeProvider
         {
@@ -26,7 +26,7 @@ namespace Petabridge.Cmd.Remote.Tests
                 _times = new Queue<DateTimeOffset>(times);
             }
 
-            public DateTimeOffset Now => _times.Dequeue();
+            public DateTimeOffset Now => _times.Count > 1 ? _times.Dequeue() : _times.Peek();
 
             public TimeSpan MonotonicClock => TimeSpan.Zero;
 

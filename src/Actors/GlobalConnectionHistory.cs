@@ -63,10 +63,9 @@ namespace Petabridge.Cmd.Remote.Actors
                     // A zero span means no time limit, so every buffered event is returned.
                     if (!TimeSpan.Zero.Equals(timespan))
                     {
-                        // Filtering uses the wall clock, not TimeProvider, while timestamps come
-                        // from TimeProvider. Example: with -t 5m, an event recorded 6 minutes ago
-                        // is skipped.
-                        if (DateTimeOffset.Compare(DateTimeOffset.UtcNow.Subtract(timespan), eve.TimeStamp) > 0)
+                        // Filtering uses TimeProvider, the clock the timestamps come from.
+                        // Example: with -t 5m, an event recorded 6 minutes ago is skipped.
+                        if (DateTimeOffset.Compare(TimeProvider.Now.Subtract(timespan), eve.TimeStamp) > 0)
                             continue;
                     }
                     Sender.Tell(new CommandResponse(MessageBuilder.AssociationMsgBuilder(eve), false));
@@ -81,16 +80,23 @@ namespace Petabridge.Cmd.Remote.Actors
         }
         private void ProcessSpecificGetHistoryRequest(RemoteCmdMsgs.GetSpecificConnection c)
         {
-            // Unlike the all-host query, a parse failure here is not caught.
-            var timespan = TranslateTime.Translate(c.Time);
-            foreach (var eve in timespan.Equals(TimeSpan.Zero) 
-                ? _eventHistory.Where(h => h.RemoteAddress.RemoteAddress.Host.Equals(c.Host)) 
-                : _eventHistory.Where(h => h.RemoteAddress.RemoteAddress.Host.Equals(c.Host) 
-                    && DateTimeOffset.UtcNow.Subtract(timespan) <= h.TimeStamp))
+            try
             {
-                Sender.Tell(new CommandResponse(MessageBuilder.AssociationMsgBuilder(eve), false));
+                // As in the all-host query, parse errors are returned as an ErroredCommandResponse.
+                var timespan = TranslateTime.Translate(c.Time);
+                foreach (var eve in timespan.Equals(TimeSpan.Zero) 
+                    ? _eventHistory.Where(h => h.RemoteAddress.RemoteAddress.Host.Equals(c.Host)) 
+                    : _eventHistory.Where(h => h.RemoteAddress.RemoteAddress.Host.Equals(c.Host) 
+                        && TimeProvider.Now.Subtract(timespan) <= h.TimeStamp))
+                {
+                    Sender.Tell(new CommandResponse(MessageBuilder.AssociationMsgBuilder(eve), false));
+                }
+                Sender.Tell(CommandResponse.Empty);
             }
-            Sender.Tell(CommandResponse.Empty);
+            catch (Exception ex)
+            {
+                Sender.Tell(new ErroredCommandResponse(ex.Message));
+            }
         }
     }
 }
