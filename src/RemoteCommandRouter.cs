@@ -14,11 +14,11 @@ namespace Petabridge.Cmd.Remote
     {
         private IActorRef _tailActor;
         private readonly IActorRef _statusProvider;
-        private readonly IActorRef _memoryGlobal;
+        private readonly IActorRef _memoryProvider;
         public RemoteCommandRouter(IActorRef statusProvider, IActorRef memoryProvider) : base(RemoteCmd.RemoteCmdPalette)
         {
             _statusProvider = statusProvider;
-            _memoryGlobal = memoryProvider;
+            _memoryProvider = memoryProvider;
 
             // Forward keeps the console session as Sender, so the status actor replies straight to
             // it.
@@ -44,8 +44,7 @@ namespace Petabridge.Cmd.Remote
                 }
                 else
                 {
-                    var setet = new RemoteCmdMsgs.SetTailHost(host);
-                    _tailActor.Forward(setet);
+                    _tailActor.Forward(new RemoteCmdMsgs.SetTailHost(host));
                 }
             });
 
@@ -59,14 +58,12 @@ namespace Petabridge.Cmd.Remote
 
                 if (host != null)
                 {
-                    var msg = new RemoteCmdMsgs.GetSpecificConnection(host, time);
-                    _memoryGlobal.Forward(msg);
+                    _memoryProvider.Forward(new RemoteCmdMsgs.GetSpecificConnection(host, time));
 
                 }
                 else
                 {
-                    var hist = new RemoteCmdMsgs.GetHistory(time);
-                    _memoryGlobal.Forward(hist);
+                    _memoryProvider.Forward(new RemoteCmdMsgs.GetHistory(time));
                 }
             });
         }
