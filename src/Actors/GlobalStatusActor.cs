@@ -20,7 +20,7 @@ namespace Petabridge.Cmd.Remote.Actors
         /// <summary>
         /// Only the latest self-quarantine is kept; earlier ones are overwritten.
         /// </summary>
-        private ThisActorSystemQuarantinedEvent _aQuarantined;
+        private ThisActorSystemQuarantinedEvent _thisSystemQuarantined;
         /// <summary>
         /// A set, so repeated associations with one address are listed once, and the first
         /// disassociation removes it.
@@ -30,11 +30,11 @@ namespace Petabridge.Cmd.Remote.Actors
         /// <summary>
         /// Unlike _associations, these lists grow without bound and only their counts are reported.
         /// </summary>
-        private readonly List<AssociationEvent> _aHistory = new List<AssociationEvent>();
-        private readonly List<DisassociatedEvent> _dHistory = new List<DisassociatedEvent>();
+        private readonly List<AssociationEvent> _associationHistory = new List<AssociationEvent>();
+        private readonly List<DisassociatedEvent> _disassociationHistory = new List<DisassociatedEvent>();
 
 
-        private readonly List<QuarantinedEvent> _qHistory = new List<QuarantinedEvent>();
+        private readonly List<QuarantinedEvent> _quarantineHistory = new List<QuarantinedEvent>();
 
         public GlobalStatusActor()
         {
@@ -47,44 +47,44 @@ namespace Petabridge.Cmd.Remote.Actors
             Receive<AssociatedEvent>(a =>
             {
                 _associations.Add(a.RemoteAddress);
-                _aHistory.Add(a);
+                _associationHistory.Add(a);
             });
 
             Receive<DisassociatedEvent>(d =>
             {
                 _associations.Remove(d.RemoteAddress);
-                _dHistory.Add(d);
+                _disassociationHistory.Add(d);
             });
 
             Receive<QuarantinedEvent>(q =>
             {
-                _qHistory.Add(q);
+                _quarantineHistory.Add(q);
             });
 
             Receive<ThisActorSystemQuarantinedEvent>(q =>
             {
-                _aQuarantined = q;
+                _thisSystemQuarantined = q;
             });
 
             Receive<RemoteCmdMsgs.GetStatus>(q =>
             {
-                Sender.Tell(new CommandResponse(MessageBuilder.StatusMsgBuilder(_aHistory.Count, _dHistory.Count)));
+                Sender.Tell(new CommandResponse(MessageBuilder.StatusMsgBuilder(_associationHistory.Count, _disassociationHistory.Count)));
                 // The heading and list appear only when other nodes were quarantined; a
                 // self-quarantine alone is printed afterward without the "No quarantines" line.
-                if (_qHistory.Count == 0 && _aQuarantined == null)
+                if (_quarantineHistory.Count == 0 && _thisSystemQuarantined == null)
                     Sender.Tell(new CommandResponse("No quarantines observed."));
-                else if (_qHistory.Count != 0)
+                else if (_quarantineHistory.Count != 0)
                 {
                     //There have been Quarantines
                     Sender.Tell(new CommandResponse("Quarantined nodes:"));
-                    foreach (var eve in _qHistory)
+                    foreach (var eve in _quarantineHistory)
                     {
                         Sender.Tell(new CommandResponse(MessageBuilder.StatusMsgBuilder(eve)));
                     }
                 }
-                if (_aQuarantined != null)
+                if (_thisSystemQuarantined != null)
                 {
-                    Sender.Tell(new CommandResponse(MessageBuilder.StatusMsgBuilder(_aQuarantined)));
+                    Sender.Tell(new CommandResponse(MessageBuilder.StatusMsgBuilder(_thisSystemQuarantined)));
                 }
                 // Terminates the reply stream for the console session.
                 Sender.Tell(CommandResponse.Empty);
