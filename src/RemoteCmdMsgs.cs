@@ -56,9 +56,9 @@ namespace Petabridge.Cmd.Remote
             public readonly DateTimeOffset TimeStamp;
             public readonly RemotingLifecycleEvent Event;
             public readonly AddressWithType RemoteAddress; 
-            public RegisteredEvent(DateTimeOffset tStamp, RemotingLifecycleEvent eve)
+            public RegisteredEvent(DateTimeOffset timeStamp, RemotingLifecycleEvent eve)
             {
-                TimeStamp = tStamp;
+                TimeStamp = timeStamp;
                 Event = eve;
                 // Computed once at construction; throws for any lifecycle event type
                 // TranslateAddress does not know, so only the five subscribed types may reach this
@@ -92,10 +92,10 @@ namespace Petabridge.Cmd.Remote
                     return new AddressWithType(quar.Address, EventType.Quarantined);
                 case ThisActorSystemQuarantinedEvent tQuar:
                     return new AddressWithType(tQuar.RemoteAddress, EventType.ThisAsQuarantined);
-                case AssociatedEvent assc:
-                    return new AddressWithType(assc.RemoteAddress, EventType.Associated);
-                case DisassociatedEvent dcnt:
-                    return new AddressWithType(dcnt.RemoteAddress, EventType.Disassociated);
+                case AssociatedEvent assoc:
+                    return new AddressWithType(assoc.RemoteAddress, EventType.Associated);
+                case DisassociatedEvent disassoc:
+                    return new AddressWithType(disassoc.RemoteAddress, EventType.Disassociated);
                 case AssociationErrorEvent error:
                     return new AddressWithType(error.RemoteAddress, EventType.AssociationError);
                 default:
