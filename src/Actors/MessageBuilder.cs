@@ -46,20 +46,20 @@ namespace Petabridge.Cmd.Remote.Actors
             return $"[{timestamp}][DISASSOCIATED] {d.LocalAddress} {direction} {d.RemoteAddress}";
         }
 
-        public static string FormatAssociationError(AssociationErrorEvent d, DateTimeOffset timestamp)
+        public static string FormatAssociationError(AssociationErrorEvent error, DateTimeOffset timestamp)
         {
-            string direction = ExtractDirection(d);
-            return $"[{timestamp}][ERROR] {d.LocalAddress} {direction} {d.RemoteAddress} - Cause: [{d.Cause}]";
+            string direction = ExtractDirection(error);
+            return $"[{timestamp}][ERROR] {error.LocalAddress} {direction} {error.RemoteAddress} - Cause: [{error.Cause}]";
         }
 
-        public static string FormatQuarantine(QuarantinedEvent d, DateTimeOffset timestamp)
+        public static string FormatQuarantine(QuarantinedEvent quar, DateTimeOffset timestamp)
         {
-            return $"[{timestamp}][QUARANTINE] we quarantined remote node {d.Address} with UID [{d.Uid}]";
+            return $"[{timestamp}][QUARANTINE] we quarantined remote node {quar.Address} with UID [{quar.Uid}]";
         }
 
-        public static string FormatThisSystemQuarantined(ThisActorSystemQuarantinedEvent d, DateTimeOffset timestamp)
+        public static string FormatThisSystemQuarantined(ThisActorSystemQuarantinedEvent tQuar, DateTimeOffset timestamp)
         {
-            return $"[{timestamp}][QUARANTINED] this actor system {d.LocalAddress} has been quarantined by {d.RemoteAddress}";
+            return $"[{timestamp}][QUARANTINED] this actor system {tQuar.LocalAddress} has been quarantined by {tQuar.RemoteAddress}";
         }
 
 
